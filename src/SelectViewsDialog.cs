@@ -9,7 +9,6 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit;
 
-using MirilixPbPub;
 using Mirilix.WelvoDor.WelvoDorUtils;
 
 using Mirilix.Utilities.GUI.Support;

@@ -16,7 +16,6 @@ using Mirilix.SDK;
 using Mirilix.Utilities;
 using Mirilix.Utilities.AdDebug;
 using Mirilix.Utilities.AppHelp;
-using Mirilix.Utilities.AppRegistry;
 using Mirilix.Utilities.Brand;
 using Mirilix.Utilities.GUI;
 using Mirilix.WelvoDor.Properties;

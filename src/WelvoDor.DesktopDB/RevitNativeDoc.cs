@@ -226,7 +226,7 @@ namespace Mirilix.WelvoDor
             elements = collector.ToElements();
             foreach (Element element in elements)
             {
-                if(element is View)
+                if(element is View && !(element is Autodesk.Revit.DB.ViewSheet))
                 {
                     View viewActive = (View) element;
                     if (viewActive.CanBePrinted)

@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Mirilix.Core.Utilities;
+using Mirilix.WelvoDor;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WelvoDor.Tests
+{
+    /// <summary>Does the host's part: a copy of the sample model in a folder of its own, opened in Revit, with the plug-in loaded.</summary>
+    public sealed class TestHost : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "welvodor-" + Guid.NewGuid().ToString("N"));
+        public readonly Autodesk.Revit.ApplicationServices.Application Revit = new Autodesk.Revit.ApplicationServices.Application();
+        public readonly string ModelPath;
+        public RevitPlugin Plugin;
+        public Document Doc;
+
+        public TestHost()
+        {
+            Directory.CreateDirectory(Folder);
+            Win32Util.ProgramDataProductFolder = Path.Combine(Folder, "ProgramData");
+            ModelPath = Path.Combine(Folder, "model.rvt");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.rvt"), ModelPath);
+        }
+
+        public RevitNativeDoc Open(bool asNew = false)
+        {
+            Doc = asNew ? Revit.NewProjectDocument(ModelPath) : Revit.OpenDocumentFile(ModelPath);
+            Plugin = new RevitPlugin(new[] { 1 });
+            Plugin.Initialize(new UIApplication(Revit));
+            return (RevitNativeDoc)Plugin.GetActiveDoc();
+        }
+
+        public RevitNativeDoc Reopen()
+        {
+            Doc.Close(false);
+            return Open();
+        }
+
+        public void Setting(string key, string value)
+        {
+            Plugin.GlobalConversionSettings.Set(key, value);
+            Plugin.GlobalConversionSettings.Update();
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        public static void SetField(object owner, string name, object value)
+        {
+            owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, value);
+        }
+
+        public static string[] Texts(ListView list, bool checkedOnly = false)
+        {
+            return list.Items.Cast<ListViewItem>().Where(i => !checkedOnly || i.Checked).Select(i => i.Text).ToArray();
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Folder, true);
+        }
+    }
+}
