@@ -789,6 +789,7 @@ namespace Mirilix.WelvoDor
         private void comboBoxSets_SelectedIndexChanged(object sender, EventArgs e)
         {
             int index = ((ComboBox)sender).SelectedIndex;
+            if (index < 0) return; // removing the selected set leaves no selection (Mono reports it)
             string name = (string)comboBoxSets.Items[index];
             if (name == Mirilix.WelvoDor.Properties.Resources.StrDefault)
             {

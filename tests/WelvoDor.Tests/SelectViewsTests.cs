@@ -52,5 +52,95 @@ namespace WelvoDor.Tests
                 sel.Close();
             }
         }
+            [Fact]
+        public void ViewTypesFilterTheListAndCheckAllOrNone()
+        {
+            using (var host = new TestHost())
+            {
+                SelectViewsDialog sel = Show(host.Open());
+                var list = TestHost.Field<ListView>(sel, "listViewSelectedViewsSheets");
+                var types = TestHost.Field<ListView>(sel, "listViewTypes");
+
+                types.Items["DrawingSheet"].Checked = false;
+                Assert.Equal(8, list.Items.Count);
+                Assert.DoesNotContain(TestHost.Texts(list), t => t.StartsWith("Sheet:"));
+
+                TestHost.Field<Button>(sel, "buttonCheckNoneViewType").PerformClick();
+                Assert.Empty(list.Items);
+                TestHost.Field<Button>(sel, "buttonCheckAllViewType").PerformClick();
+                Assert.Equal(11, list.Items.Count);
+
+                TestHost.Field<Button>(sel, "buttonCheckAll").PerformClick();
+                Assert.Equal(11, TestHost.Texts(list, true).Length);
+                TestHost.Field<Button>(sel, "buttonCheckNone").PerformClick();
+                Assert.Empty(TestHost.Texts(list, true));
+                sel.Close();
+            }
+        }
+
+        [Fact]
+        public void ChoosingAViewSetShowsItsSelectionAndDeleteDropsIt()
+        {
+            using (var host = new TestHost())
+            {
+                RevitNativeDoc rnd = host.Open();
+                rnd.SetNativeData("ViewSetList", new[] { "Default", "Phase 2" });
+                rnd.SetNativeData("selectedviewtypes_Phase 2", new[] { "DrawingSheet", "Elevation" });
+                rnd.SetNativeData("selectedviewnames_Phase 2", new[] { "Elevation: North" });
+                SelectViewsDialog sel = Show(rnd);
+                var list = TestHost.Field<ListView>(sel, "listViewSelectedViewsSheets");
+                var sets = TestHost.Field<ComboBox>(sel, "comboBoxSets");
+
+                sets.SelectedItem = "Phase 2";
+                Assert.Equal(4, list.Items.Count);
+                Assert.Equal(new[] { "Elevation: North" }, TestHost.Texts(list, true));
+                Assert.True(TestHost.Field<Button>(sel, "buttonDelete").Enabled);
+
+                TestHost.Field<Button>(sel, "buttonDelete").PerformClick();
+                Assert.Equal(new[] { "Default" }, rnd.GetNativeData("ViewSetList"));
+                Assert.Null(rnd.GetNativeData("selectedviewnames_Phase 2"));
+                Assert.Equal(new[] { "Default" }, rnd.GetNativeData("ActiveViewSet"));
+                sel.Close();
+            }
+        }
+
+        [Fact]
+        public void MovedAndSortedOrderIsKeptInTheSelection()
+        {
+            using (var host = new TestHost())
+            {
+                RevitNativeDoc rnd = host.Open();
+                SelectViewsDialog sel = Show(rnd);
+                var list = TestHost.Field<ListView>(sel, "listViewSelectedViewsSheets");
+                list.Items["DrawingSheet: A001 - Cover"].Checked = true;
+                list.Items["DrawingSheet: A101 - Floor Plans"].Checked = true;
+
+                list.Items["DrawingSheet: A001 - Cover"].Selected = true;
+                TestHost.Field<Button>(sel, "buttonUp").PerformClick();
+                Assert.Equal("Sheet: A001 - Cover", list.Items[1].Text);
+                TestHost.Field<Button>(sel, "buttonUp").PerformClick();
+                Assert.Equal("Sheet: A001 - Cover", list.Items[0].Text);
+                Ok(rnd, sel);
+                Assert.Equal(new[] { "DrawingSheet: A001 - Cover", "DrawingSheet: A101 - Floor Plans" }, rnd.ViewNamesToPlotCustom);
+                Assert.Equal("DrawingSheet: A001 - Cover", rnd.GetNativeData("orderedviewnames_Default")[0]);
+
+                sel = Show(host.Reopen());
+                list = TestHost.Field<ListView>(sel, "listViewSelectedViewsSheets");
+                Assert.Equal("Sheet: A001 - Cover", list.Items[0].Text);
+                TestHost.Field<ToolStripMenuItem>(sel, "sortAlphabeticallyToolStripMenuItem").PerformClick();
+                Assert.Equal(TestHost.Texts(list).OrderBy(t => t, System.StringComparer.Ordinal), TestHost.Texts(list));
+                sel.Close();
+            }
+        }
+
+        [Fact]
+        public void AStoredViewThatIsGoneIsLeftOutOnOpening()
+        {
+            using (var host = new TestHost())
+            {
+                host.Open().SetNativeData("SelectedViewNames", new[] { "FloorPlan: Demolished", "Elevation: North" });
+                Assert.Equal(new[] { "Elevation: North" }, host.Reopen().ViewNamesToPlotCustom);
+            }
+        }
     }
 }
