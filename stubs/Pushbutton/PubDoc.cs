@@ -127,9 +127,11 @@ namespace Mirilix.SDK
 
         private static string Quote(string arg) { return "\"" + arg.Replace("\"", "\\\"") + "\""; }
 
-        /// <summary>A PostScript hex string in UTF-16 with a byte order mark, as PDF text strings allow.</summary>
+        /// <summary>A PostScript string: plain for ASCII text, else hex UTF-16 with a byte order mark, as PDF text strings allow.</summary>
         private static string PdfString(string text)
         {
+            if (text.All(c => c >= ' ' && c < 127))
+                return "(" + text.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ")";
             return "<FEFF" + string.Concat(Encoding.BigEndianUnicode.GetBytes(text).Select(b => b.ToString("X2"))) + ">";
         }
     }

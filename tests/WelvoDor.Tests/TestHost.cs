@@ -65,6 +65,18 @@ namespace WelvoDor.Tests
             return list.Items.Cast<ListViewItem>().Where(i => !checkedOnly || i.Checked).Select(i => i.Text).ToArray();
         }
 
+        /// <summary>What a command prints (pdfinfo, pdftotext) for a check of a PDF.</summary>
+        public static string Run(string command, string arguments)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo(command, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
         public void Dispose()
         {
             Directory.Delete(Folder, true);
