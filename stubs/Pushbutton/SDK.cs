@@ -227,8 +227,13 @@ namespace Mirilix.SDK
             return double.TryParse(GetString(pKey), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
         }
 
-        /// <summary>Called by the Page Setup dialog to store the values it has set.</summary>
-        public bool Save(ANativeDoc pNativeDoc) { return Update(pNativeDoc); }
+        /// <summary>Called by the Page Setup dialog to store the values it has set; a global setup under the name it shows.</summary>
+        public bool Save(ANativeDoc pNativeDoc)
+        {
+            if (GetString("UsePageSetup") == "2")
+                m_sCurrentPageSetup = GetString("GlobalPageSetupSelected") ?? "Global";
+            return Update(pNativeDoc);
+        }
 
         /// <summary>Remembers the values, for RestoreSettings.</summary>
         protected void UpdateSettings() { m_savedValues = new Dictionary<string, object>(m_values); }

@@ -12,21 +12,6 @@ namespace WelvoDor.Tests
 {
     public class CreatePdfTests
     {
-        // What RevitPlugin.ConvertToPDF does behind the licence check, from the PubDoc to SaveAs.
-        private static pbSaveAsResultEnu Plot(TestHost host, RevitNativeDoc rnd, string output, out int result)
-        {
-            var pubDoc = new PubDoc(false);
-            TestHost.SetField(host.Plugin, "m_ViewsNotFound", new List<string>());
-            TestHost.SetField(host.Plugin, "m_oPubDoc", pubDoc);
-            TestHost.SetField(host.Plugin, "m_oJobOpts", host.Plugin.GlobalConversionSettings.GetJobOptsCopy());
-            TestHost.SetField(host.Plugin, "m_sOutputFile", output);
-            FormProgress progress = FormProgress.ProgressShow(new WinWrapper(IntPtr.Zero), host.Plugin.DoProcessPlotSheets, "Creating PDF");
-            result = progress.Result;
-            if (pubDoc.GetPageCount() == 0)
-                return unchecked((pbSaveAsResultEnu)(-1));
-            return pubDoc.SaveAs(IntPtr.Zero, host.Plugin.ProductCodes, output, host.Plugin.GlobalConversionSettings.AppName);
-        }
-
         private static TestHost Host(string whatToPlot)
         {
             var host = new TestHost();
@@ -49,7 +34,7 @@ namespace WelvoDor.Tests
                 Assert.Equal(3, host.Plugin.GetSheetsToPlot().Length);
                 string pdf = Path.Combine(host.Folder, "model.pdf");
                 int result;
-                Assert.Equal(pbSaveAsResultEnu.SaveAsResultSuccess, Plot(host, rnd, pdf, out result));
+                Assert.Equal(pbSaveAsResultEnu.SaveAsResultSuccess, host.Plot(rnd, pdf, out result));
                 Assert.Equal(0, result);
 
                 Assert.Matches(@"Pages:\s+3\n", TestHost.Run("pdfinfo", "\"" + pdf + "\""));
@@ -74,7 +59,7 @@ namespace WelvoDor.Tests
                 rnd.ViewNamesToPlot = rnd.ViewNamesToPlotCustom;
                 string pdf = Path.Combine(host.Folder, "custom.pdf");
                 int result;
-                Assert.Equal(pbSaveAsResultEnu.SaveAsResultSuccess, Plot(host, rnd, pdf, out result));
+                Assert.Equal(pbSaveAsResultEnu.SaveAsResultSuccess, host.Plot(rnd, pdf, out result));
 
                 Assert.Matches(@"Pages:\s+2\n", TestHost.Run("pdfinfo", "\"" + pdf + "\""));
                 Assert.DoesNotContain("Client", TestHost.Run("pdfinfo", "-custom \"" + pdf + "\""));
@@ -124,7 +109,7 @@ namespace WelvoDor.Tests
                 rnd.ViewNamesToPlot = new[] { "FloorPlan: Demolished" };
                 string pdf = Path.Combine(host.Folder, "none.pdf");
                 int result;
-                Assert.Equal(pbSaveAsResultEnu.SaveAsResultNoPsFiles, Plot(host, rnd, pdf, out result));
+                Assert.Equal(pbSaveAsResultEnu.SaveAsResultNoPsFiles, host.Plot(rnd, pdf, out result));
                 Assert.Equal(0, result);
                 Assert.Equal(new[] { "Floor Plan: Demolished" }, TestHost.Field<List<string>>(host.Plugin, "m_ViewsNotFound"));
                 Assert.False(File.Exists(pdf));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -6,6 +7,9 @@ using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Mirilix.Core.Utilities;
+using Mirilix.Core.Utilities.GUI;
+using Mirilix.SDK;
+using Mirilix.Utilities.GUI;
 using Mirilix.WelvoDor;
 using Xunit;
 
@@ -42,6 +46,21 @@ namespace WelvoDor.Tests
         {
             Doc.Close(false);
             return Open();
+        }
+
+        // What RevitPlugin.ConvertToPDF does behind the licence check, from the PubDoc to SaveAs.
+        public pbSaveAsResultEnu Plot(RevitNativeDoc rnd, string output, out int result)
+        {
+            var pubDoc = new PubDoc(false);
+            TestHost.SetField(Plugin, "m_ViewsNotFound", new List<string>());
+            TestHost.SetField(Plugin, "m_oPubDoc", pubDoc);
+            TestHost.SetField(Plugin, "m_oJobOpts", Plugin.GlobalConversionSettings.GetJobOptsCopy());
+            TestHost.SetField(Plugin, "m_sOutputFile", output);
+            FormProgress progress = FormProgress.ProgressShow(new WinWrapper(IntPtr.Zero), Plugin.DoProcessPlotSheets, "Creating PDF");
+            result = progress.Result;
+            if (pubDoc.GetPageCount() == 0)
+                return unchecked((pbSaveAsResultEnu)(-1));
+            return pubDoc.SaveAs(IntPtr.Zero, Plugin.ProductCodes, output, Plugin.GlobalConversionSettings.AppName);
         }
 
         public void Setting(string key, string value)
