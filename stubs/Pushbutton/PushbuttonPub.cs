@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using Mirilix.Utilities.AdDebug;
 
 namespace Mirilix.SDK
@@ -56,8 +55,6 @@ namespace Mirilix.Utilities.AdDebug
         private readonly object m_lock = new object();
         private string m_path = Path.Combine(Path.GetTempPath(), "Pushbutton.log");
         private int m_depth;
-
-        public string FileName { get { return m_path; } }
 
         public void Open(string pFileName, string pHeader, string pSerial)
         {

@@ -119,12 +119,12 @@ namespace Autodesk.Revit.DB
 
     public class PrintManager
     {
-        private bool m_bPrintToFile;
-        private string m_printerName;
+#pragma warning disable 0649
+        private bool m_bPrintToFile;    // set by the plug-in through reflection
+#pragma warning restore 0649
 
         internal PrintManager(Document doc)
         {
-            m_printerName = PushbuttonPub.GetPrinterName();
             PaperSizes = PushbuttonPub.GetPrinterForms().Select(f => new PaperSize(f)).ToList();
             PrintSetup = new PrintSetup(doc, PaperSizes[0]);
         }
@@ -132,7 +132,6 @@ namespace Autodesk.Revit.DB
         public PrintSetup PrintSetup { get; private set; }
         public PrintRange PrintRange { get; set; }
         public string PrintToFileName { get; set; }
-        public string PrinterName { get { return m_printerName; } }
 
         /// <summary>The forms of the selected printer.</summary>
         public IList<PaperSize> PaperSizes { get; private set; }
@@ -141,7 +140,6 @@ namespace Autodesk.Revit.DB
         {
             if (printerName != PushbuttonPub.GetPrinterName())
                 throw new ArgumentException("No such printer: " + printerName);
-            m_printerName = printerName;
         }
 
         /// <summary>Prints the view with the current print setting into PrintToFileName as PostScript.</summary>

@@ -14,14 +14,7 @@ namespace WelvoDor.Tests
     {
         private static TestHost Host(string whatToPlot)
         {
-            var host = new TestHost();
-            host.Open();
-            host.Setting("WhatToPlot", whatToPlot);
-            host.Setting("OpenInViewer", "0");
-            host.Setting("AddViewsForSheets", "0");
-            host.Setting("LayoutAsPageLabel", "1");
-            host.Setting("TransferFileProperties", "1");
-            return host;
+            return TestHost.Opened("WhatToPlot=" + whatToPlot, "OpenInViewer=0", "AddViewsForSheets=0", "LayoutAsPageLabel=1", "TransferFileProperties=1");
         }
 
         [Fact]

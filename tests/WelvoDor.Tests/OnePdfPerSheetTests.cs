@@ -31,16 +31,8 @@ namespace WelvoDor.Tests
 
         private static TestHost Host()
         {
-            var host = new TestHost();
-            host.Open();
-            host.Setting("WhatToPlot", "1");
-            host.Setting("AddViewsForSheets", "0");
-            host.Setting("OpenInViewer", "1");
-            host.Setting("PDFPerPageUseFilename", "1");
-            host.Setting("PDFPerPageSheetNumberOnly", "0");
-            host.Setting("PDFPerPageRemoveSheetPrefix", "0");
-            host.Setting("PDFPerPagePageSuffix", "0");
-            return host;
+            return TestHost.Opened("WhatToPlot=1", "AddViewsForSheets=0", "OpenInViewer=1", "PDFPerPageUseFilename=1",
+                "PDFPerPageSheetNumberOnly=0", "PDFPerPageRemoveSheetPrefix=0", "PDFPerPagePageSuffix=0");
         }
 
         [Fact]

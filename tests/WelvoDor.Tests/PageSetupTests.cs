@@ -11,12 +11,7 @@ namespace WelvoDor.Tests
     {
         private static TestHost Host()
         {
-            var host = new TestHost();
-            host.Open();
-            host.Setting("WhatToPlot", "1");
-            host.Setting("AddViewsForSheets", "0");
-            host.Setting("OpenInViewer", "0");
-            return host;
+            return TestHost.Opened("WhatToPlot=1", "AddViewsForSheets=0", "OpenInViewer=0");
         }
 
         private static string PageSizes(TestHost host, RevitNativeDoc rnd)

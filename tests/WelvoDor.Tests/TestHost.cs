@@ -63,6 +63,16 @@ namespace WelvoDor.Tests
             return pubDoc.SaveAs(IntPtr.Zero, Plugin.ProductCodes, output, Plugin.GlobalConversionSettings.AppName);
         }
 
+        /// <summary>A host with the model open and these conversion settings ("KEY=VALUE") saved.</summary>
+        public static TestHost Opened(params string[] settings)
+        {
+            var host = new TestHost();
+            host.Open();
+            foreach (string setting in settings)
+                host.Setting(setting.Split('=')[0], setting.Split('=')[1]);
+            return host;
+        }
+
         public void Setting(string key, string value)
         {
             Plugin.GlobalConversionSettings.Set(key, value);
