@@ -62,6 +62,27 @@ namespace WelvoDor.Tests
         }
 
         [Fact]
+        public void NativeUserDefinedMarginsAreKeptInMillimetresAndPrintedUnchanged()
+        {
+            using (TestHost host = Host())
+            {
+                File.WriteAllText(host.ModelPath, File.ReadAllText(host.ModelPath).Replace("METRIC", "IMPERIAL"));
+                var rnd = host.Reopen();
+                PrintParameters native = host.Doc.PrintManager.PrintSetup.CurrentPrintSetting.PrintParameters;
+                native.PaperPlacement = PaperPlacementType.Margins;
+                native.MarginType = MarginType.UserDefinedMargins;
+                native.UserDefinedMarginX = 0.5;
+                native.UserDefinedMarginY = 0.25;
+
+                Assert.True(rnd.PageSetup.Initialize(rnd, pbPageSetupTypeEnu.kePageSetupNone));
+                Assert.Equal(new[] { "2", "12.700", "6.350" },
+                    new[] { "MarginType", "UserDefinedMarginX", "UserDefinedMarginY" }.Select(rnd.PageSetup.GetString));
+                PageSizes(host, rnd);
+                Assert.Equal(new[] { 0.5, 0.25 }, new[] { native.UserDefinedMarginX, native.UserDefinedMarginY });
+            }
+        }
+
+        [Fact]
         public void CustomSetupIsKeptInTheBvlAndAppliedWhenPrinting()
         {
             using (TestHost host = Host())

@@ -14,7 +14,7 @@ namespace Mirilix.WelvoDor.U3D
 
         protected List<Mesh> m_oMeshes = new List<Mesh>();
         protected List<Face> m_oFaces = new List<Face>();
-        protected List<PolyLine> m_oPolyLines;
+        protected List<PolyLine> m_oPolyLines = new List<PolyLine>();
 
         public Color ObjectColor;
         public int Transparency;

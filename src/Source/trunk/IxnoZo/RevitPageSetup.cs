@@ -365,7 +365,7 @@ namespace Mirilix.WelvoDor
             Set(HIDDEN_LINE_VIEWS, value);
 
             value = "0";
-            pRevitNativeDoc.Unit();
+            double marginScale = pRevitNativeDoc.Unit() == "mm" ? 1.0 : 25.4;   // Inches * 25.4 = Millimeters
 
             string width_offset = "0.000";
             string height_offset = "0.000";
@@ -386,6 +386,8 @@ namespace Mirilix.WelvoDor
             else if (marginType == MarginType.UserDefinedMargins)
             {
                 value = "2";
+                width_offset = (printParams.UserDefinedMarginX * marginScale).ToString("0.000", System.Globalization.CultureInfo.InvariantCulture);
+                height_offset = (printParams.UserDefinedMarginY * marginScale).ToString("0.000", System.Globalization.CultureInfo.InvariantCulture);
             }
             Set(MARGIN_TYPE, value);
             Set(USER_DEFINED_MARGIN_X, width_offset);
