@@ -723,17 +723,17 @@ namespace Mirilix.WelvoDor
             PrintParameters printParams = printManager.PrintSetup.CurrentPrintSetting.PrintParameters;
             bool bSize = false;
 
-            foreach (PaperSize name in printManager.PaperSizes)
+            foreach (PaperSize paperSize in printManager.PaperSizes)
             {
-                if (name.Name == mediaName)
+                if (paperSize.Name == mediaName)
                 {
-                    printParams.PaperSize = name;
+                    printParams.PaperSize = paperSize;
                     bSize = true;
 
                     FieldInfo widthField = typeof(PaperSize).GetField("m_width", System.Reflection.BindingFlags.Instance | BindingFlags.NonPublic);
-                    int paperWidth = (int)widthField.GetValue(name);
+                    int paperWidth = (int)widthField.GetValue(paperSize);
                     FieldInfo heightField = typeof(PaperSize).GetField("m_height", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                    int paperHeight = (int)heightField.GetValue(name);
+                    int paperHeight = (int)heightField.GetValue(paperSize);
 
                     printParams.PageOrientation = PageOrientationType.Portrait;
                     pJobOptions.Orient = (int)pbPageOrientationEnu.kePortrait;
@@ -756,17 +756,17 @@ namespace Mirilix.WelvoDor
             {
                 try
                 {
-                    foreach (PaperSize name in printManager.PaperSizes)
+                    foreach (PaperSize paperSize in printManager.PaperSizes)
                     {
                         FieldInfo widthField = typeof(PaperSize).GetField("m_width", System.Reflection.BindingFlags.Instance | BindingFlags.NonPublic);
-                        int paperWidth = (int)widthField.GetValue(name);
+                        int paperWidth = (int)widthField.GetValue(paperSize);
                         FieldInfo heightField = typeof(PaperSize).GetField("m_height", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                        int paperHeight = (int)heightField.GetValue(name);
+                        int paperHeight = (int)heightField.GetValue(paperSize);
 
                         if ((Math.Abs(width - paperWidth) < 10 && Math.Abs(height - paperHeight) < 10) ||
                             (Math.Abs(width - paperHeight) < 10 && Math.Abs(height - paperWidth) < 10))
                         {
-                            printParams.PaperSize = name;
+                            printParams.PaperSize = paperSize;
                             printParams.PageOrientation = PageOrientationType.Portrait;
                             pJobOptions.Orient = (int)pbPageOrientationEnu.kePortrait;
                             if (Math.Abs(width - paperWidth) < Math.Abs(width - paperHeight))

@@ -252,9 +252,9 @@ namespace Mirilix.WelvoDor
         
         public void GenerateTree()
 		{
-            List<Autodesk.Revit.DB.View> tempList = new List<Autodesk.Revit.DB.View>();
-            List<string> temps = new List<string>();
-            List<string> tempsLocalized = new List<string>();
+            List<Autodesk.Revit.DB.View> viewList = new List<Autodesk.Revit.DB.View>();
+            List<string> viewNames = new List<string>();
+            List<string> viewNamesLocalized = new List<string>();
 
             ArrayList displayedArray = new ArrayList();
             ArrayList checkedArray = new ArrayList();
@@ -298,9 +298,9 @@ namespace Mirilix.WelvoDor
                         {
                             checkedArray.Add(false);
                         }
-                        temps.Add(name);
-                        tempsLocalized.Add(localizedName);
-                        tempList.Add((Autodesk.Revit.DB.View)e);
+                        viewNames.Add(name);
+                        viewNamesLocalized.Add(localizedName);
+                        viewList.Add((Autodesk.Revit.DB.View)e);
                     }
                 }
             }
@@ -340,58 +340,58 @@ namespace Mirilix.WelvoDor
                             {
                                 checkedArray.Add(false);
                             }
-                            temps.Add(name);
-                            tempsLocalized.Add(localizedName);
-                            tempList.Add((Autodesk.Revit.DB.View)e);
+                            viewNames.Add(name);
+                            viewNamesLocalized.Add(localizedName);
+                            viewList.Add((Autodesk.Revit.DB.View)e);
                         }
                     }
                 }
             }
-            List<Autodesk.Revit.DB.View> newList = new List<Autodesk.Revit.DB.View>();
-            List<string> newTemps = new List<string>();
-            List<string> newTempsLocalized = new List<string>();
+            List<Autodesk.Revit.DB.View> newViewList = new List<Autodesk.Revit.DB.View>();
+            List<string> newViewNames = new List<string>();
+            List<string> newViewNamesLocalized = new List<string>();
             ArrayList newDisplayedArray = new ArrayList();
             ArrayList newCheckedArray = new ArrayList();
             int tvCount = listViewTypes.Items.Count;
-            int count = tempList.Count;
+            int count = viewList.Count;
             for (int i = 0; i < tvCount; i++)
             {
                 string viewTypeName = listViewTypes.Items[i].Name;
                 ViewType vt = (ViewType)Enum.Parse(typeof(ViewType), viewTypeName, true);
                 for (int j = 0; j < count; j++)
                 {
-                    if (tempList[j].ViewType == vt)
+                    if (viewList[j].ViewType == vt)
                     {
-                        newList.Add(tempList[j]);
-                        newTemps.Add(temps[j]);
-                        newTempsLocalized.Add(tempsLocalized[j]);
+                        newViewList.Add(viewList[j]);
+                        newViewNames.Add(viewNames[j]);
+                        newViewNamesLocalized.Add(viewNamesLocalized[j]);
                         newDisplayedArray.Add(displayedArray[j]);
                         newCheckedArray.Add(checkedArray[j]);
                     }
                 }
             }
 
-            m_ViewList = newList;
+            m_ViewList = newViewList;
 
             // keep a copy for resorting later, if needed
             m_bkViewList = new List<Autodesk.Revit.DB.View>();
-            foreach (Autodesk.Revit.DB.View view in newList)
+            foreach (Autodesk.Revit.DB.View view in newViewList)
             {
                 m_bkViewList.Add(view);
             }
 
-            m_ViewNames = newTemps;
+            m_ViewNames = newViewNames;
             // keep a copy for resorting later, if needed
             m_bkViewNames = new List<string>();
-            foreach (string viewName in newTemps)
+            foreach (string viewName in newViewNames)
             {
                 m_bkViewNames.Add(viewName);
             }
 
-            m_ViewNamesLocalized = newTempsLocalized;
+            m_ViewNamesLocalized = newViewNamesLocalized;
             // keep a copy for resorting later, if needed
             m_bkViewNamesLocalized = new List<string>();
-            foreach (string viewName in newTempsLocalized)
+            foreach (string viewName in newViewNamesLocalized)
             {
                 m_bkViewNamesLocalized.Add(viewName);
             }
@@ -406,21 +406,21 @@ namespace Mirilix.WelvoDor
             string unfoundSheetNames = string.Empty;
             if (m_SelectedViewNames != null && m_SelectedViewNames.Length > 0)
             {
-                bool unfound = false;
-                foreach (string naame in m_SelectedViewNames)
+                bool found = false;
+                foreach (string selectedName in m_SelectedViewNames)
                 {
-                    unfound = false;
-                    foreach (string name2 in m_ViewNames)
+                    found = false;
+                    foreach (string viewName in m_ViewNames)
                     {
-                        if (naame == name2)
+                        if (selectedName == viewName)
                         {
-                            unfound = true;
+                            found = true;
                             break;
                         }
                     }
-                    if (!unfound)
+                    if (!found)
                     {
-                        unfoundSheetNames += m_revitNativeDoc.LocalizeSheetName(naame) + "\n";
+                        unfoundSheetNames += m_revitNativeDoc.LocalizeSheetName(selectedName) + "\n";
                     }
                 }
             }
@@ -450,7 +450,7 @@ namespace Mirilix.WelvoDor
             {
                 return;
             }
-            GenerateTreeFromSelection2(viewTypeName, bChecked);
+            GenerateTreeFromSelection(viewTypeName, bChecked);
             if (!m_changingSet)
             {
                 listViewSelectedViewsSheets.Columns[0].Width = -1;
@@ -498,7 +498,7 @@ namespace Mirilix.WelvoDor
             }
         }
 
-        private void GenerateTreeFromSelection2(string text, bool bChecked)
+        private void GenerateTreeFromSelection(string text, bool bChecked)
         {
             bool found = Enum.GetNames(typeof(ViewType)).Any(f => f.Equals(text));
             if (!found)
@@ -811,24 +811,24 @@ namespace Mirilix.WelvoDor
             m_changingSet = false;
         }
 
-        private void SyncronizeViewList(string[] orderedViewTypes)
+        private void SyncronizeViewList(string[] orderedViewNames)
         {
-            if (orderedViewTypes == null)
+            if (orderedViewNames == null)
             {
                 return;
             }
-            List<Autodesk.Revit.DB.View> newList = new List<Autodesk.Revit.DB.View>();
-            List<string> newTemps = new List<string>();
-            List<string> newTempsLocalized = new List<string>();
-            int count = orderedViewTypes.Length;
+            List<Autodesk.Revit.DB.View> newViewList = new List<Autodesk.Revit.DB.View>();
+            List<string> newViewNames = new List<string>();
+            List<string> newViewNamesLocalized = new List<string>();
+            int count = orderedViewNames.Length;
             for (int i = 0; i < count; i++)
             {
-                int viewNameIndex = GetViewNameIndex(orderedViewTypes[i]);
+                int viewNameIndex = GetViewNameIndex(orderedViewNames[i]);
                 if (viewNameIndex >= 0)
                 {
-                    newList.Add(m_bkViewList[viewNameIndex]);
-                    newTemps.Add(m_bkViewNames[viewNameIndex]);
-                    newTempsLocalized.Add(m_bkViewNamesLocalized[viewNameIndex]);
+                    newViewList.Add(m_bkViewList[viewNameIndex]);
+                    newViewNames.Add(m_bkViewNames[viewNameIndex]);
+                    newViewNamesLocalized.Add(m_bkViewNamesLocalized[viewNameIndex]);
                 }
             }
             // now add the one's that don't exist yet
@@ -839,7 +839,7 @@ namespace Mirilix.WelvoDor
                 int j = 0;
                 for (; j < count; j++)
                 {
-                    if (name == orderedViewTypes[j])
+                    if (name == orderedViewNames[j])
                     {
                         break;
                     }
@@ -847,15 +847,15 @@ namespace Mirilix.WelvoDor
                 if (j >= count)
                 {
                     // add missing name
-                    newList.Add(view);
-                    newTemps.Add(name);
+                    newViewList.Add(view);
+                    newViewNames.Add(name);
                     string localizedName = m_revitNativeDoc.GetNameFromViewLocalized(view);
-                    newTempsLocalized.Add(localizedName);
+                    newViewNamesLocalized.Add(localizedName);
                 }
             }
-            m_ViewList = newList;
-            m_ViewNames = newTemps;
-            m_ViewNamesLocalized = newTempsLocalized;
+            m_ViewList = newViewList;
+            m_ViewNames = newViewNames;
+            m_ViewNamesLocalized = newViewNamesLocalized;
         }
 
         private void GetViewSetData(string viewSetName)
@@ -945,8 +945,8 @@ namespace Mirilix.WelvoDor
             }
             listViewSelectedViewsSheets.Items.Clear();
             // add all the views that can have printOrderId
-            int count2 = m_ViewList.Count;
-            for (int i = 0; i < count2; i++)
+            int viewCount = m_ViewList.Count;
+            for (int i = 0; i < viewCount; i++)
             {
                 // only add those on the list
                 if (m_bViewDisplayed[i])
@@ -1247,13 +1247,13 @@ namespace Mirilix.WelvoDor
             List<Autodesk.Revit.DB.View> sortedList = new List<Autodesk.Revit.DB.View>();
             List<string> sortedNames = new List<string>();
             List<string> sortedNamesLocalized = new List<string>();
-            ArrayList hiddenViews = new ArrayList();
-            ArrayList hiddenToggleViews = new ArrayList();
+            ArrayList viewsDisplayed = new ArrayList();
+            ArrayList viewsChecked = new ArrayList();
 
             int count = m_bViewChecked.Count();
-            int i2 = 0;
+            int pass = 0;
             bool bCheck = true;
-            while (i2 < 2)
+            while (pass < 2)
             {
                 for (int i = 0; i < count; i++)
                 {
@@ -1262,19 +1262,19 @@ namespace Mirilix.WelvoDor
                         sortedList.Add(m_ViewList[i]);
                         sortedNames.Add(m_ViewNames[i]);
                         sortedNamesLocalized.Add(m_ViewNamesLocalized[i]);
-                        hiddenViews.Add(m_bViewDisplayed[i]);
-                        hiddenToggleViews.Add(m_bViewChecked[i]);
+                        viewsDisplayed.Add(m_bViewDisplayed[i]);
+                        viewsChecked.Add(m_bViewChecked[i]);
                     }
                 }
-                i2++;
+                pass++;
                 bCheck = false;
             }
             // save to the lists to be displayed
             m_ViewList = sortedList;
             m_ViewNames = sortedNames;
             m_ViewNamesLocalized = sortedNamesLocalized;
-            m_bViewDisplayed = (bool[])(hiddenViews.ToArray(typeof(bool)));
-            m_bViewChecked = (bool[])(hiddenToggleViews.ToArray(typeof(bool)));
+            m_bViewDisplayed = (bool[])(viewsDisplayed.ToArray(typeof(bool)));
+            m_bViewChecked = (bool[])(viewsChecked.ToArray(typeof(bool)));
             m_bOrdered = true;
 
             // redisplay the sorted list
@@ -1287,9 +1287,9 @@ namespace Mirilix.WelvoDor
             int count = listViewTypes.Items.Count;
             for (int i = 0; i < count; i++)
             {
-                int count2 = sortedNames.Count;
+                int sortedCount = sortedNames.Count;
                 int j = 0;
-                while (j < count2)
+                while (j < sortedCount)
                 {
                     if ((sortType == Sorting.Ascending && string.Compare(listViewTypes.Items[i].Name, sortedNames[j]) < 0) ||
                         (sortType == Sorting.Descending && string.Compare(listViewTypes.Items[i].Name, sortedNames[j]) > 0))
@@ -1323,8 +1323,8 @@ namespace Mirilix.WelvoDor
             List<Autodesk.Revit.DB.View> sortedList = new List<Autodesk.Revit.DB.View>();
             List<string> sortedNames = new List<string>();
             List<string> sortedNamesLocalized = new List<string>();
-            ArrayList hiddenViews = new ArrayList();
-            ArrayList hiddenToggleViews = new ArrayList();
+            ArrayList viewsDisplayed = new ArrayList();
+            ArrayList viewsChecked = new ArrayList();
             // actually sort the names of the view types themselves
             List<string> viewTypeNames = SortViewTypeNames(sortType);
 
@@ -1360,8 +1360,8 @@ namespace Mirilix.WelvoDor
                         sortedList.Insert(k, m_ViewList[j]);
                         sortedNames.Insert(k, m_ViewNames[j]);
                         sortedNamesLocalized.Insert(k, m_ViewNamesLocalized[j]);
-                        hiddenViews.Insert(k, m_bViewDisplayed[j]);
-                        hiddenToggleViews.Insert(k, m_bViewChecked[j]);
+                        viewsDisplayed.Insert(k, m_bViewDisplayed[j]);
+                        viewsChecked.Insert(k, m_bViewChecked[j]);
                     }
                 }
             }
@@ -1369,8 +1369,8 @@ namespace Mirilix.WelvoDor
             m_ViewList = sortedList;
             m_ViewNames = sortedNames;
             m_ViewNamesLocalized = sortedNamesLocalized;
-            m_bViewDisplayed = (bool[])(hiddenViews.ToArray(typeof(bool)));
-            m_bViewChecked = (bool[])(hiddenToggleViews.ToArray(typeof(bool)));
+            m_bViewDisplayed = (bool[])(viewsDisplayed.ToArray(typeof(bool)));
+            m_bViewChecked = (bool[])(viewsChecked.ToArray(typeof(bool)));
             m_bOrdered = true;
 
             // redisplay the sorted list
@@ -1407,9 +1407,9 @@ namespace Mirilix.WelvoDor
             int count = m_ViewNamesLocalized.Count;
             for (int i = 0; i < count; i++)
             {
-                int count2 = sortedNames.Count;
+                int sortedCount = sortedNames.Count;
                 int j = 0;
-                while (j < count2)
+                while (j < sortedCount)
                 {
                     if ((sortType == Sorting.Ascending && string.Compare(m_ViewNamesLocalized[i], sortedNames[j]) < 0) ||
                         (sortType == Sorting.Descending && string.Compare(m_ViewNamesLocalized[i], sortedNames[j]) > 0))
@@ -1429,8 +1429,8 @@ namespace Mirilix.WelvoDor
             List<Autodesk.Revit.DB.View> sortedList = new List<Autodesk.Revit.DB.View>();
             List<string> sortedNames = new List<string>();
             List<string> sortedNamesLocalized = new List<string>();
-            ArrayList hiddenViews = new ArrayList();
-            ArrayList hiddenToggleViews = new ArrayList();
+            ArrayList viewsDisplayed = new ArrayList();
+            ArrayList viewsChecked = new ArrayList();
             // first sort the names of the view names themselves
             List<string> sortedViewNames = SortAlphabetically(sortType);
 
@@ -1448,8 +1448,8 @@ namespace Mirilix.WelvoDor
                     sortedList.Add(m_ViewList[j]);
                     sortedNames.Add(m_ViewNames[j]);
                     sortedNamesLocalized.Add(m_ViewNamesLocalized[j]);
-                    hiddenViews.Add(m_bViewDisplayed[j]);
-                    hiddenToggleViews.Add(m_bViewChecked[j]);
+                    viewsDisplayed.Add(m_bViewDisplayed[j]);
+                    viewsChecked.Add(m_bViewChecked[j]);
                     break;
                 }
             }
@@ -1457,8 +1457,8 @@ namespace Mirilix.WelvoDor
             m_ViewList = sortedList;
             m_ViewNames = sortedNames;
             m_ViewNamesLocalized = sortedNamesLocalized;
-            m_bViewDisplayed = (bool[])(hiddenViews.ToArray(typeof(bool)));
-            m_bViewChecked = (bool[])(hiddenToggleViews.ToArray(typeof(bool)));
+            m_bViewDisplayed = (bool[])(viewsDisplayed.ToArray(typeof(bool)));
+            m_bViewChecked = (bool[])(viewsChecked.ToArray(typeof(bool)));
             m_bOrdered = true;
 
             // redisplay the sorted list

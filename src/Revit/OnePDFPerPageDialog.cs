@@ -113,7 +113,7 @@ namespace Mirilix.WelvoDor
 
         private void PopulateFileListLayout(bool sheetNumberOnly, bool removeSheetPrefix)
         {
-            bool isSomehowReadOnly = false;
+            bool anyFileExists = false;
             labelOverwrite.Text = string.Empty;
             listFileList.Items.Clear();
             RevitNativeDoc revitDoc = (RevitNativeDoc)m_revitPlugin.GetActiveDoc();
@@ -171,7 +171,7 @@ namespace Mirilix.WelvoDor
                 // see if the file already exists and color red if it does
                 if (System.IO.File.Exists(destname))
                 {
-                    isSomehowReadOnly = true;
+                    anyFileExists = true;
                     item.ForeColor = Color.Red;
                 }
 
@@ -180,7 +180,7 @@ namespace Mirilix.WelvoDor
                 m_FileNames.Add(destname);
             }
 
-            if (isSomehowReadOnly)
+            if (anyFileExists)
             {
                 labelOverwrite.ForeColor = Color.Red;
                 labelOverwrite.Text = Properties.Resources.strExistingFiles;
@@ -189,7 +189,7 @@ namespace Mirilix.WelvoDor
 
         private void PopulateFileListPageNumber()
         {
-            bool isSomehowReadOnly = false;
+            bool anyFileExists = false;
             labelOverwrite.Text = string.Empty;
             listFileList.Items.Clear();
             RevitNativeDoc revitDoc = (RevitNativeDoc)m_revitPlugin.GetActiveDoc();
@@ -223,7 +223,7 @@ namespace Mirilix.WelvoDor
                 // see if the file already exists and color red if it does
                 if (System.IO.File.Exists(destname))
                 {
-                    isSomehowReadOnly = true;
+                    anyFileExists = true;
                     item.ForeColor = Color.Red;
                 }
 
@@ -232,7 +232,7 @@ namespace Mirilix.WelvoDor
                 m_FileNames.Add(destname);
             }
 
-            if (isSomehowReadOnly)
+            if (anyFileExists)
             {
                 labelOverwrite.ForeColor = Color.Red;
                 labelOverwrite.Text = Properties.Resources.strExistingFiles;
@@ -432,14 +432,14 @@ namespace Mirilix.WelvoDor
 
             string[] lstSheets = { m_whatToPlotList[m_Index] };
 
-            bool bAllowOpenInRevit = true;
+            bool bSilent = true;
 
             // Call the conversion method
             var result = revitDoc.PlotLayoutToPubDoc(
                                 dstDoc,
                                 lstSheets,
                                 originalJobOpts,
-                                bAllowOpenInRevit,
+                                bSilent,
                                 true,
                                 xtw,
                                 m_FileNames[m_Index]);
@@ -454,37 +454,37 @@ namespace Mirilix.WelvoDor
             //END.....Added for integration********************
 
             // Save the output PDF
-            pbSaveAsResultEnu addRet;
+            pbSaveAsResultEnu saveResult;
             if (dstDoc.GetPageCount() > 0)
-                addRet = dstDoc.SaveAs(m_pHwnd, m_revitPlugin.ProductCodes, m_FileNames[m_Index], m_revitPlugin.GlobalConversionSettings.AppName);
+                saveResult = dstDoc.SaveAs(m_pHwnd, m_revitPlugin.ProductCodes, m_FileNames[m_Index], m_revitPlugin.GlobalConversionSettings.AppName);
             else
-                addRet = pbSaveAsResultEnu.pbSaveAsPSNotFound; // error value equal to -1
+                saveResult = pbSaveAsResultEnu.pbSaveAsPSNotFound; // error value equal to -1
 
             // User cancelled
-            if (addRet == pbSaveAsResultEnu.pbSaveAsUserCancel)
+            if (saveResult == pbSaveAsResultEnu.pbSaveAsUserCancel)
             {
                 PushbuttonPub.log.Log("", "User Cancelled");
                 return false;
             }
 
             // Cannot Open Output File
-            if (addRet == pbSaveAsResultEnu.pbSaveAsCannotOpenOutputFile)
+            if (saveResult == pbSaveAsResultEnu.pbSaveAsCannotOpenOutputFile)
             {
                 PushbuttonPub.log.Err(null, "ERROR: READER NOT INSTALLED", null);
                 return false;
             }
 
             // No PS files
-            if (addRet == pbSaveAsResultEnu.pbSaveAsPSNotFound)
+            if (saveResult == pbSaveAsResultEnu.pbSaveAsPSNotFound)
             {
                 PushbuttonPub.log.Err(null, "ERROR: NO PS FILES", null);
                 return false;
             }
 
             // Other SaveAs error
-            if (addRet < 0)
+            if (saveResult < 0)
             {
-                PushbuttonPub.log.Err(null, "ERROR SAVING PDF FILE: " + ((int)addRet).ToString() + " : " + addRet.ToString() + ", " + dstDoc.ConverterErrorDescription, null);
+                PushbuttonPub.log.Err(null, "ERROR SAVING PDF FILE: " + ((int)saveResult).ToString() + " : " + saveResult.ToString() + ", " + dstDoc.ConverterErrorDescription, null);
                 return false;
             }
 
@@ -557,13 +557,13 @@ namespace Mirilix.WelvoDor
                 return;
 
             RefreshList();
-            string click = "0";
+            string settingValue = "0";
             if(checkBoxFileName.Checked)
             {
-                click = "1";
+                settingValue = "1";
             }
 
-            m_revitPlugin.GlobalConversionSettings.Set("PDFPerPageUseFilename", click);
+            m_revitPlugin.GlobalConversionSettings.Set("PDFPerPageUseFilename", settingValue);
             m_revitPlugin.GlobalConversionSettings.Update();
         }
 
@@ -588,10 +588,10 @@ namespace Mirilix.WelvoDor
             {
                 string outputFileName = item.Text;
 
-                var pdfProcess = new Thread(() => OpenPDFFile(outputFileName));
-                pdfProcess.Name = "OpenPDF thread thread";
-                pdfProcess.IsBackground = true;
-                pdfProcess.Start();
+                var pdfThread = new Thread(() => OpenPDFFile(outputFileName));
+                pdfThread.Name = "OpenPDF thread thread";
+                pdfThread.IsBackground = true;
+                pdfThread.Start();
 
             }
 
@@ -669,15 +669,15 @@ namespace Mirilix.WelvoDor
                 return;
 
             RefreshList();
-            string click = "0";
+            string settingValue = "0";
             if (checkBoxSheetNumberOnly.Checked)
             {
-                click = "1";
+                settingValue = "1";
             }
 
             checkBoxRemoveSheetPrefix.Enabled = !checkBoxSheetNumberOnly.Checked;
 
-            m_revitPlugin.GlobalConversionSettings.Set("PDFPerPageSheetNumberOnly", click);
+            m_revitPlugin.GlobalConversionSettings.Set("PDFPerPageSheetNumberOnly", settingValue);
             m_revitPlugin.GlobalConversionSettings.Update();
         }
 
@@ -687,15 +687,15 @@ namespace Mirilix.WelvoDor
                 return;
 
             RefreshList();
-            string click = "0";
+            string settingValue = "0";
             if (checkBoxRemoveSheetPrefix.Checked)
             {
-                click = "1";
+                settingValue = "1";
             }
 
             checkBoxSheetNumberOnly.Enabled = !checkBoxRemoveSheetPrefix.Checked;
 
-            m_revitPlugin.GlobalConversionSettings.Set("PDFPerPageRemoveSheetPrefix", click);
+            m_revitPlugin.GlobalConversionSettings.Set("PDFPerPageRemoveSheetPrefix", settingValue);
             m_revitPlugin.GlobalConversionSettings.Update();
         }
 

@@ -502,9 +502,9 @@ namespace Mirilix.WelvoDor
 
         private static COM.Interfaces.ISystemPrinter GetISystemPrinter()
         {
-            Type bbPrintClassType = Type.GetTypeFromProgID("Mirilix.Brewery.SystemPrinter");
-            object bbPrintObj = Activator.CreateInstance(bbPrintClassType);
-            return (Mirilix.COM.Interfaces.ISystemPrinter)bbPrintObj;
+            Type systemPrinterType = Type.GetTypeFromProgID("Mirilix.Brewery.SystemPrinter");
+            object systemPrinterObj = Activator.CreateInstance(systemPrinterType);
+            return (Mirilix.COM.Interfaces.ISystemPrinter)systemPrinterObj;
         }
 
         private void SetPrintQuality(bool bSet)
@@ -880,28 +880,28 @@ namespace Mirilix.WelvoDor
         // New Convert
         internal void DoProcessPlotSheets(object status)
         {
-            IProgressCallback _callback = status as IProgressCallback;
+            IProgressCallback callback = status as IProgressCallback;
 
             try
             {
-                if (_callback != null)
-                    _callback.Begin(0, 100);
+                if (callback != null)
+                    callback.Begin(0, 100);
 
-                int nResult = this.PlotSheets(_callback);
+                int nResult = this.PlotSheets(callback);
 
-                _callback.Result = nResult;
+                callback.Result = nResult;
 
                 System.Threading.Thread.Sleep(100);
             }
             catch (System.Exception ex)
             {
-                _callback.Result = 1;
+                callback.Result = 1;
                 PushbuttonPub.log.Err("WelvoDor.RevitPlugin.DoProcessPlotSheets", null, ex);
             }
             finally
             {
-                if (_callback != null)
-                    _callback.End();
+                if (callback != null)
+                    callback.End();
             }
         }
         internal int PlotSheets(IProgressCallback callback)

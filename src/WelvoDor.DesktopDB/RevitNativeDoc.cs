@@ -228,17 +228,17 @@ namespace Mirilix.WelvoDor
             {
                 if(element is View && !(element is Autodesk.Revit.DB.ViewSheet))
                 {
-                    View viewActive = (View) element;
-                    if (viewActive.CanBePrinted)
+                    View view = (View) element;
+                    if (view.CanBePrinted)
                     {
-                        string sheetInfo = GetNameFromView (viewActive);
+                        string sheetInfo = GetNameFromView (view);
                         foreach (string viewName in m_ViewNamesToPlotCustom)
                         {
                             if (viewName == sheetInfo)
                             {
                                 if (m_ViewsToPlotCustom == null)
                                     m_ViewsToPlotCustom = new List<View>();
-                                m_ViewsToPlotCustom.Add(viewActive);
+                                m_ViewsToPlotCustom.Add(view);
                                 viewNames.Add(viewName);
                                 break;
                             }
@@ -1082,8 +1082,8 @@ namespace Mirilix.WelvoDor
             viewToPrint = GetViewByName (pSheetName);
             if (viewToPrint == null)
             {
-                string pSheetNameTemp= LocalizeSheetName(pSheetName);
-                m_oRevitPlugin.AddNotFoundView(pSheetNameTemp);
+                string localizedSheetName= LocalizeSheetName(pSheetName);
+                m_oRevitPlugin.AddNotFoundView(localizedSheetName);
                 PushbuttonPub.log.Err(null, "Sheet not found: " + pSheetName);
                 return nRet;
             }
@@ -1208,20 +1208,20 @@ namespace Mirilix.WelvoDor
 
             System.Windows.Forms.Application.DoEvents();
 
-            int nDupCnt;
+            int nAddResult;
             string sTag;
             if (xs.GetBool("LayoutAsPageLabel"))
             {
                 sTag = GetNameFromViewLocalized(viewToPrint);
-                nDupCnt = pubDoc.AddPage(sTempFile, 1, pJobOptions, 0, sTag);
+                nAddResult = pubDoc.AddPage(sTempFile, 1, pJobOptions, 0, sTag);
             }
             else
             {
-              nDupCnt = pubDoc.AddPage(sTempFile, 1, pJobOptions, 0);
+              nAddResult = pubDoc.AddPage(sTempFile, 1, pJobOptions, 0);
             }
-            if (nDupCnt != 0)
+            if (nAddResult != 0)
             {
-                PushbuttonPub.log.Err(null, "Add postscript to pubdoc failed with code: " + nDupCnt);
+                PushbuttonPub.log.Err(null, "Add postscript to pubdoc failed with code: " + nAddResult);
                 return (AddToPubDocResultEnu)VersantRipResult.PAGE_FILE_XREF_MISSING;
             }
 
