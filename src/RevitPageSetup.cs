@@ -284,7 +284,6 @@ namespace Mirilix.WelvoDor
 
         private int MatchMedia(string mediaName, int paperWidth, int paperHeight)
         {
-            int index = -1;
             int i = 0;
 
             foreach (Media media in m_oMediaList)
@@ -296,8 +295,7 @@ namespace Mirilix.WelvoDor
                 i++;
             }
 
-            index = MatchMedia(paperWidth, paperHeight);
-            return index;
+            return MatchMedia(paperWidth, paperHeight);
         }
 
         private bool GetNativePageSetup(RevitNativeDoc pRevitNativeDoc)
@@ -489,7 +487,7 @@ namespace Mirilix.WelvoDor
                 data[0] = "";
                 data[1] = GetString(CANONICAL_MEDIA_NAME);
                 data[2] = GetString(PAGE_ORIENTATION);
-                data[3] = GetString(HIDDEN_LINE_VIEWS); ;
+                data[3] = GetString(HIDDEN_LINE_VIEWS);
                 data[4] = GetString(PAPER_PLACEMENT);
                 data[5] = GetString(MARGIN_TYPE);
                 data[6] = GetString(USER_DEFINED_MARGIN_X);

@@ -1,4 +1,3 @@
-using std=System;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -401,7 +400,7 @@ namespace Mirilix.WelvoDor
 
             m_bTreeGenerated = true;
 
-            comboBoxSets.Text = (string)m_selectedViewSet;
+            comboBoxSets.Text = m_selectedViewSet;
 
             string unfoundSheetNames = string.Empty;
             if (m_SelectedViewNames != null && m_SelectedViewNames.Length > 0)
@@ -890,8 +889,7 @@ namespace Mirilix.WelvoDor
             }
 
             // get the ordering
-            string[] nativeData = null;
-            nativeData = m_revitNativeDoc.GetNativeData("orderedviewnames_" + viewSetName);
+            string[] nativeData = m_revitNativeDoc.GetNativeData("orderedviewnames_" + viewSetName);
             if (nativeData != null)
             {
                 SyncronizeViewList(nativeData);
@@ -902,7 +900,6 @@ namespace Mirilix.WelvoDor
                 m_bOrdered = false;
             }
             // get the view types we select
-            nativeData = null;
             nativeData = m_revitNativeDoc.GetNativeData("selectedviewtypes_" + viewSetName);
 
             int count = m_bViewChecked.Length;
@@ -955,7 +952,6 @@ namespace Mirilix.WelvoDor
                     item.Name = m_ViewNames[i];
                 }
             }
-            nativeData = null;
             nativeData = m_revitNativeDoc.GetNativeData("selectedviewnames_" + viewSetName);
             count = listViewSelectedViewsSheets.Items.Count;
             for (int i = 0; i < count; i++)
@@ -1072,9 +1068,7 @@ namespace Mirilix.WelvoDor
 
         private void buttonUp_Click(object sender, EventArgs e)
         {
-            ListView.SelectedIndexCollection selectedIndices = null;
-
-            selectedIndices = listViewSelectedViewsSheets.SelectedIndices;
+            ListView.SelectedIndexCollection selectedIndices = listViewSelectedViewsSheets.SelectedIndices;
 
             if (selectedIndices.Count <= 0)
             {
@@ -1133,9 +1127,7 @@ namespace Mirilix.WelvoDor
 
         private void buttonDown_Click(object sender, EventArgs e)
         {
-            ListView.SelectedIndexCollection selectedIndices = null;
-
-            selectedIndices = listViewSelectedViewsSheets.SelectedIndices;
+            ListView.SelectedIndexCollection selectedIndices = listViewSelectedViewsSheets.SelectedIndices;
             if (selectedIndices.Count <= 0)
             {
                 return;

@@ -264,7 +264,7 @@ namespace Mirilix.WelvoDor
 
         public override bool ConvertToPDF(IntPtr pHwnd)
         {
-            bool bPromptForFileName = (bool)this.m_oGlobalConversionSettings.GetBool("PromptForFileName");
+            bool bPromptForFileName = this.m_oGlobalConversionSettings.GetBool("PromptForFileName");
             return this.ConvertToPDF(pHwnd, null, null, null, bPromptForFileName);
         }
 
@@ -307,7 +307,7 @@ namespace Mirilix.WelvoDor
                     }
 
                     string[] rgsPlotLayoutList = null;
-                    int nWhatToPlot = (int)this.m_oGlobalConversionSettings.GetInt("WhatToPlot");
+                    int nWhatToPlot = this.m_oGlobalConversionSettings.GetInt("WhatToPlot");
                     if (nWhatToPlot == (int)ConversionSettingsWhatToPlot.Custom)
                     {         
                         if (rND.ViewNamesToPlotCustom != null && rND.ViewNamesToPlotCustom.Length > 0)
@@ -389,7 +389,7 @@ namespace Mirilix.WelvoDor
                     }
                     this.m_sOutputFile = sOutputFile;
 
-                    bool bOnePDFPerPage = (bool)m_oGlobalConversionSettings.GetBool("OnePDFPerPage");
+                    bool bOnePDFPerPage = m_oGlobalConversionSettings.GetBool("OnePDFPerPage");
                     if (bOnePDFPerPage)
                     {
                         rgsPlotLayoutList = this.GetSheetsToPlot();
@@ -427,21 +427,21 @@ namespace Mirilix.WelvoDor
                     else
                         enSaveResult = unchecked((pbSaveAsResultEnu)(-1));
 
-                    if ((int)enSaveResult == (int)pbSaveAsResultEnu.SaveAsResultUserCancel)
+                    if (enSaveResult == pbSaveAsResultEnu.SaveAsResultUserCancel)
                     {
                         PushbuttonPub.log.Log(String.Empty, "User Cancelled");
                     }
-                    else if ((int)enSaveResult == (int)pbSaveAsResultEnu.SaveAsResultReaderNotInstalled)
+                    else if (enSaveResult == pbSaveAsResultEnu.SaveAsResultReaderNotInstalled)
                     {
                         PushbuttonPub.log.Err(null, "ERROR: READER NOT INSTALLED", null);
                         this.MsgBox("MSG_ERR_READER_NOT_INSTALLED", Path.GetExtension(sOutputFile));
                     }
-                    else if ((int)enSaveResult == (int)pbSaveAsResultEnu.SaveAsResultNoPsFiles)
+                    else if (enSaveResult == pbSaveAsResultEnu.SaveAsResultNoPsFiles)
                     {
                         PushbuttonPub.log.Err(null, "ERROR: NO PS FILES", null);
                         this.MsgBox("MSG_ERR_NO_PS_FILES");
                     }
-                    else if ((int)enSaveResult < 0)
+                    else if (enSaveResult < 0)
                     {
                         PushbuttonPub.log.Err(null, "ERROR SAVING PDF FILE: " + ((int)enSaveResult).ToString() + " : " +
                             enSaveResult.ToString() + ", " + m_oPubDoc.ConverterErrorDescription, null);
@@ -520,11 +520,11 @@ namespace Mirilix.WelvoDor
             {
                 systemPrinter.SetDriverName("MirilixPSDriver");
                 this.m_origDPI = systemPrinter.GetDPI();
-                int lineQuality = (int)m_oGlobalConversionSettings.GetInt("LineQuality");
-                int dpi = (int)m_oGlobalConversionSettings.GetInt("PrintDPI");
+                int lineQuality = m_oGlobalConversionSettings.GetInt("LineQuality");
+                int dpi = m_oGlobalConversionSettings.GetInt("PrintDPI");
                 if (lineQuality == 1)
                 {
-                    dpi = (int)m_oGlobalConversionSettings.GetInt("DraftDPI");
+                    dpi = m_oGlobalConversionSettings.GetInt("DraftDPI");
                 }
                 systemPrinter.SetDPI(dpi);
             }
@@ -687,7 +687,6 @@ namespace Mirilix.WelvoDor
             List<ViewSheet> uiSheets = new List<ViewSheet>();
 
             List<string> sortValues = new List<string>();
-            List<string> displayValues = new List<string>();
 
 	    RevitNativeDoc rND = (RevitNativeDoc)this.GetActiveDoc();
 
@@ -718,7 +717,7 @@ namespace Mirilix.WelvoDor
         {
             RevitNativeDoc rND = (RevitNativeDoc)this.GetActiveDoc();
             Document doc = rND.RevitDoc;
-            int nWhatToPlot = (int)this.m_oGlobalConversionSettings.GetInt("WhatToPlot");
+            int nWhatToPlot = this.m_oGlobalConversionSettings.GetInt("WhatToPlot");
             switch (nWhatToPlot)
             {
                 case (int)ConversionSettingsWhatToPlot.Unknown:
@@ -765,7 +764,7 @@ namespace Mirilix.WelvoDor
                         viewsToPlot.Add(uiSheets[i]);
                         string name = rND.GetNameFromView(curView);
                         viewNames.Add(name);
-                        bool bAddViewsForSheets = (bool)this.m_oGlobalConversionSettings.GetBool("AddViewsForSheets");
+                        bool bAddViewsForSheets = this.m_oGlobalConversionSettings.GetBool("AddViewsForSheets");
                         if (bAddViewsForSheets && curView.Views != null)
                         {
                             foreach (View view in curView.Views)
@@ -797,7 +796,7 @@ namespace Mirilix.WelvoDor
                     viewsToPlot.Add(view);
                     string name = rND.GetNameFromView(view);
                     viewNames.Add(name);
-                    bool bAddChildViews = (bool)this.m_oGlobalConversionSettings.GetBool("AddChildViews");
+                    bool bAddChildViews = this.m_oGlobalConversionSettings.GetBool("AddChildViews");
                     if (bAddChildViews && view is ViewSheet)
                     {
                         ViewSet viewSet = ((ViewSheet)view).Views;
@@ -831,10 +830,7 @@ namespace Mirilix.WelvoDor
             if (ext == null || ext.Length == 0)
                 ext = ".pdf";
 
-            string crossSectionFileNamePostFix = string.Empty;
-
-            outputFile = Path.GetDirectoryName(sRevitFileName) + "\\" + Path.GetFileNameWithoutExtension(sRevitFileName) +
-                crossSectionFileNamePostFix + ext;
+            outputFile = Path.GetDirectoryName(sRevitFileName) + "\\" + Path.GetFileNameWithoutExtension(sRevitFileName) + ext;
 
             if (!String.IsNullOrEmpty(pOutputPath))
             {
@@ -844,12 +840,12 @@ namespace Mirilix.WelvoDor
             {
                 // This code looks for a flag indicating use the last folder used path.
                 // The choices are; use first time last folder used or always use last folder used  
-                string useLastPDFFolder = (string)this.m_oGlobalConversionSettings.GetString("UseLastPDFFolder");
+                string useLastPDFFolder = this.m_oGlobalConversionSettings.GetString("UseLastPDFFolder");
                 switch (useLastPDFFolder)
                 {
                     case "1":
                         {
-                            string sLastPDFFolder = (string)this.m_oGlobalConversionSettings.GetString("LastPDFFolder");
+                            string sLastPDFFolder = this.m_oGlobalConversionSettings.GetString("LastPDFFolder");
 
                             if (sLastPDFFolder.Length > 0)
                             {
@@ -858,7 +854,7 @@ namespace Mirilix.WelvoDor
                         }
                         break;
                     case "2":
-                        string basePath = (string)this.m_oGlobalConversionSettings.GetString("ProjectsFolder");
+                        string basePath = this.m_oGlobalConversionSettings.GetString("ProjectsFolder");
 
                         if (basePath.Length > 0)
                         {
@@ -908,9 +904,7 @@ namespace Mirilix.WelvoDor
         {
             RevitNativeDoc rND = (RevitNativeDoc)this.GetActiveDoc();
             string[] sSheetsToPlot = this.GetSheetsToPlot();
-            int nPlotLayoutResult = 0;
-
-            nPlotLayoutResult = (int)rND.PlotLayoutToPubDocStub(this.m_oPubDoc, sSheetsToPlot,
+            int nPlotLayoutResult = (int)rND.PlotLayoutToPubDocStub(this.m_oPubDoc, sSheetsToPlot,
                     this.m_oJobOpts.Copy(), false, false, this.m_oXmlWriter, this.m_sOutputFile,
                     (Form)callback);
                                 

@@ -351,8 +351,8 @@ namespace Mirilix.WelvoDor
             }
             else
             {
-                pX = pXpos * 72.0; ;
-                pY = pYpos * 72.0; ;
+                pX = pXpos * 72.0;
+                pY = pYpos * 72.0;
             }
             return true;
         }
@@ -436,10 +436,8 @@ namespace Mirilix.WelvoDor
 
         public string GetTempXMLFileName(string projectName)
         {
-            string xmlPath = string.Empty;
             string folderPath = Win32Util.ProgramDataProductFolder + "\\Pushbutton PDF\\Page Setup";
-            xmlPath = folderPath + "\\" + projectName;
-            return xmlPath;
+            return folderPath + "\\" + projectName;
         }
 
         private string[] GetNativeDataFromXML(string pKey)
@@ -510,8 +508,7 @@ namespace Mirilix.WelvoDor
 
         public override bool OpenDoc(ref object pNativeApp, string pFileName)
         {
-            bool retVal = false;
-            return retVal;
+            return false;
         }
 
         private void SetSheetProperties (PubDoc pPubDoc)
@@ -558,8 +555,7 @@ namespace Mirilix.WelvoDor
             SetDocProperties(pubDoc);
             m_oRevitDoc = RevitDoc;
 
-            PrintManager printManager = null;
-            printManager = m_oRevitDoc.PrintManager;
+            PrintManager printManager = m_oRevitDoc.PrintManager;
 
             // Get the printer name.
             string sPrinterName = PushbuttonPub.GetPrinterName();
@@ -712,7 +708,6 @@ namespace Mirilix.WelvoDor
 
         public string GetSheetNumber (string sheetID)
         {
-            string sheetNumber = string.Empty;
             FilteredElementCollector collector = new FilteredElementCollector (m_oRevitDoc);
             collector.OfClass (typeof(Autodesk.Revit.DB.ViewSheet));
             IList <Element> elements = collector.ToElements();
@@ -723,19 +718,16 @@ namespace Mirilix.WelvoDor
                     Autodesk.Revit.DB.ViewSheet viewSheet = (Autodesk.Revit.DB.ViewSheet) element;
                     if (sheetID.IndexOf(viewSheet.SheetNumber + " - " + viewSheet.ViewName) != -1)
                     {
-                        sheetNumber = viewSheet.SheetNumber;
-                        return sheetNumber;
+                        return viewSheet.SheetNumber;
                     }
                 }
             }
-            return sheetNumber;
+            return string.Empty;
         }
 
         public string GetNameFromView(View view)
         {
-            string viewName = string.Empty;
-            string viewType = GetViewTypeName (view.ViewType);
-            viewName = viewType;
+            string viewName = GetViewTypeName (view.ViewType);
             if (view is Autodesk.Revit.DB.ViewSheet)
             {
                 viewName = viewName + ": " + ((Autodesk.Revit.DB.ViewSheet) view).SheetNumber + " - " +
@@ -751,9 +743,7 @@ namespace Mirilix.WelvoDor
         
         public string GetNameFromViewLocalized(View view)
         {
-            string viewName = string.Empty;
-            string viewType = GetViewTypeNameLocalized(view.ViewType);
-            viewName = viewType;
+            string viewName = GetViewTypeNameLocalized(view.ViewType);
             if (view is Autodesk.Revit.DB.ViewSheet)
             {
                 viewName = viewName + ": " + ((Autodesk.Revit.DB.ViewSheet)view).SheetNumber + " - " +
@@ -1094,8 +1084,7 @@ namespace Mirilix.WelvoDor
                 SetSheetProperties(pubDoc);
             }
             
-            PrintManager printManager = null;
-            printManager = revitDoc.PrintManager;
+            PrintManager printManager = revitDoc.PrintManager;
             RevitPageSetup revitPageSetup = (RevitPageSetup)m_oPageSetup;
 
             if (printManager.PrintSetup.CurrentPrintSetting != m_oNativePrintSettings)
@@ -1103,9 +1092,8 @@ namespace Mirilix.WelvoDor
                 printManager.PrintSetup.CurrentPrintSetting = m_oNativePrintSettings;
             }
 
-            PrintSetting printSettings = null;
             string printSettingsName = "BBCustomSettings";
-            printSettings = GetPrintSettings(printSettingsName);
+            PrintSetting printSettings = GetPrintSettings(printSettingsName);
             if (printSettings != null)
             {
                 printManager.PrintSetup.CurrentPrintSetting = printSettings;
