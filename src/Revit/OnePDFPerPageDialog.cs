@@ -19,7 +19,7 @@ namespace Mirilix.WelvoDor
 
         protected List<string> m_FileNames;
 
-        protected IntPtr m_pHwnd = (System.IntPtr)0;
+        protected IntPtr m_pHwnd = IntPtr.Zero;
 
         protected int m_Index;
         protected bool m_openInViewer;

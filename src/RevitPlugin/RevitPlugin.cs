@@ -425,7 +425,7 @@ namespace Mirilix.WelvoDor
                     if (m_oPubDoc.GetPageCount() > 0)
                         enSaveResult = m_oPubDoc.SaveAs(pHwnd, this.ProductCodes, sOutputFile, this.m_oGlobalConversionSettings.AppName);
                     else
-                        enSaveResult = unchecked((pbSaveAsResultEnu)(-1));
+                        enSaveResult = pbSaveAsResultEnu.SaveAsResultNoPsFiles;
 
                     if (enSaveResult == pbSaveAsResultEnu.SaveAsResultUserCancel)
                     {

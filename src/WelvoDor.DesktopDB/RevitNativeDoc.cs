@@ -656,10 +656,10 @@ namespace Mirilix.WelvoDor
                 AConversionSettings xs = m_oRevitPlugin.GlobalConversionSettings;
                 int whatToPlot = xs.GetInt("WhatToPlot");
 
-                if (whatToPlot == 0)
+                if (whatToPlot == (int)ConversionSettingsWhatToPlot.Current)
                     return 1;
-                if (whatToPlot == 1 ||
-                    whatToPlot == 4 ||
+                if (whatToPlot == (int)ConversionSettingsWhatToPlot.All ||
+                    whatToPlot == (int)ConversionSettingsWhatToPlot.Custom ||
                     whatToPlot == 3)
                 {
                     string[] viewsSelected = m_oRevitPlugin.GetSheetsToPlot();
