@@ -426,9 +426,7 @@ namespace Mirilix.WelvoDor
             string filepath = Path.GetDirectoryName(m_FileNames[m_Index]);
             Directory.CreateDirectory(filepath);
 
-            //START.....Added for integration********************
             revitDoc.Plugin.OnSaveAsBeginStub(m_FileNames[m_Index]);
-            //END.....Added for integration********************
 
             string[] lstSheets = { m_whatToPlotList[m_Index] };
 
@@ -449,9 +447,7 @@ namespace Mirilix.WelvoDor
                 return false;
             }
 
-            //START.....Added for integration********************
             revitDoc.Plugin.OnSaveAsNotifyStub(dstDoc);
-            //END.....Added for integration********************
 
             // Save the output PDF
             pbSaveAsResultEnu saveResult;
@@ -488,9 +484,7 @@ namespace Mirilix.WelvoDor
                 return false;
             }
 
-            //START.....Added for integration********************
             revitDoc.Plugin.OnSaveAsEndStub(m_FileNames[m_Index]);
-            //END.....Added for integration********************
 
             PushbuttonPub.log.Log(null, "PDF FILE SAVED");
 

@@ -873,7 +873,6 @@ namespace Mirilix.WelvoDor
             m_oRevitApp.ActiveUIDocument.Document.Close(true);
         }
 
-        // New Convert
         internal void DoProcessPlotSheets(object status)
         {
             IProgressCallback callback = status as IProgressCallback;

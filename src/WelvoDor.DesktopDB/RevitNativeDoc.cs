@@ -146,8 +146,6 @@ namespace Mirilix.WelvoDor
             return retVal;
         }
 
-        #region from original Revit code
-
         public override bool Initialize(object pCadDoc)
         {
             bool bRet = true;
@@ -806,8 +804,6 @@ namespace Mirilix.WelvoDor
             }
 
         }
-        
-#endregion
 
         #region custom
 
