@@ -59,7 +59,7 @@ namespace WelvoDor.Tests
             FormProgress progress = FormProgress.ProgressShow(new WinWrapper(IntPtr.Zero), Plugin.DoProcessPlotSheets, "Creating PDF");
             result = progress.Result;
             if (pubDoc.GetPageCount() == 0)
-                return unchecked((pbSaveAsResultEnu)(-1));
+                return pbSaveAsResultEnu.SaveAsResultNoPsFiles;
             return pubDoc.SaveAs(IntPtr.Zero, Plugin.ProductCodes, output, Plugin.GlobalConversionSettings.AppName);
         }
 
