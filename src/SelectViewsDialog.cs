@@ -713,6 +713,7 @@ namespace Mirilix.WelvoDor
                         }
                     }
                 }
+                textInput.Dispose();
             } while (retry);
         }
 
@@ -755,6 +756,7 @@ namespace Mirilix.WelvoDor
                         }
                     }
                 }
+                textInput.Dispose();
             } while (retry);
         }
 

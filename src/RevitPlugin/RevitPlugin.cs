@@ -135,7 +135,7 @@ namespace Mirilix.WelvoDor
 
         private void DocumentClosing(object obj, DocumentClosingEventArgs ev)
         {
-            ANativeDoc nativeDoc = this.GetDocByName(ev.Document.PathName, false);
+            ANativeDoc nativeDoc = this.GetDocByName(RevitNativeDoc.GetTheDocName(ev.Document), false);
             if (nativeDoc != null)
             {
                 m_oNativeDocs.Remove(nativeDoc);
@@ -322,6 +322,7 @@ namespace Mirilix.WelvoDor
                             sel.SelectedViewNames = rND.ViewNamesToPlotCustom;
                             sel.GenerateTree();
                             DialogResult viewSelectionResult = sel.ShowDialog();
+                            sel.Dispose();
                             if (viewSelectionResult == DialogResult.Cancel)
                             {
                                 PushbuttonPub.log.Err(null, "Operation canceled by user!", null);
@@ -395,6 +396,7 @@ namespace Mirilix.WelvoDor
                         rgsPlotLayoutList = this.GetSheetsToPlot();
                         OnePDFPerPageDialog onePdfPageDlg = new OnePDFPerPageDialog(this.m_sOutputFile, rgsPlotLayoutList, this, pHwnd);
                         DialogResult ret = onePdfPageDlg.ShowDialog();
+                        onePdfPageDlg.Dispose();
                         if (ret == DialogResult.Cancel)
                             return false;
                         return true;
@@ -429,20 +431,24 @@ namespace Mirilix.WelvoDor
 
                     if (enSaveResult == pbSaveAsResultEnu.SaveAsResultUserCancel)
                     {
+                        bResult = false;
                         PushbuttonPub.log.Log(String.Empty, "User Cancelled");
                     }
                     else if (enSaveResult == pbSaveAsResultEnu.SaveAsResultReaderNotInstalled)
                     {
+                        bResult = false;
                         PushbuttonPub.log.Err(null, "ERROR: READER NOT INSTALLED", null);
                         this.MsgBox("MSG_ERR_READER_NOT_INSTALLED", Path.GetExtension(sOutputFile));
                     }
                     else if (enSaveResult == pbSaveAsResultEnu.SaveAsResultNoPsFiles)
                     {
+                        bResult = false;
                         PushbuttonPub.log.Err(null, "ERROR: NO PS FILES", null);
                         this.MsgBox("MSG_ERR_NO_PS_FILES");
                     }
                     else if (enSaveResult < 0)
                     {
+                        bResult = false;
                         PushbuttonPub.log.Err(null, "ERROR SAVING PDF FILE: " + ((int)enSaveResult).ToString() + " : " +
                             enSaveResult.ToString() + ", " + m_oPubDoc.ConverterErrorDescription, null);
                         if (this.MsgBox("MSG_ERR_UNKNOWN_ERROR", BrandManager.ErrorUnknown) == DialogResult.Yes)
@@ -890,7 +896,7 @@ namespace Mirilix.WelvoDor
             }
             catch (System.Exception ex)
             {
-                callback.Result = 1;
+                callback.Result = (int)VersantRipResult.RIP_EXCEPTION;
                 PushbuttonPub.log.Err("WelvoDor.RevitPlugin.DoProcessPlotSheets", null, ex);
             }
             finally
@@ -925,6 +931,7 @@ namespace Mirilix.WelvoDor
             sel.RevitNativeDoc = rND;
             sel.GenerateTree();
             DialogResult result = sel.ShowDialog();
+            sel.Dispose();
             if (result == DialogResult.OK)
             {
                 rND.SelectedViewTypes = sel.SelectedViewTypes;

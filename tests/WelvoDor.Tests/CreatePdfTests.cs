@@ -109,6 +109,18 @@ namespace WelvoDor.Tests
             }
         }
 
+        [Fact]
+        public void AFailureWhilePlottingIsAFailureCodeNotACancel()
+        {
+            using (TestHost host = Host("1"))
+            {
+                host.Doc.Close(false);
+                int result;
+                host.Plot(null, Path.Combine(host.Folder, "closed.pdf"), out result);
+                Assert.Equal((int)VersantRipResult.RIP_EXCEPTION, result);
+            }
+        }
+
         private class AbortingProgress : Form, IProgressCallback
         {
             public int Steps;

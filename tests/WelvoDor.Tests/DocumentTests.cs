@@ -37,6 +37,17 @@ namespace WelvoDor.Tests
         }
 
         [Fact]
+        public void ClosingANeverSavedDocumentForgetsIt()
+        {
+            using (var host = new TestHost())
+            {
+                host.Open(asNew: true);
+                host.Doc.Close(false);
+                Assert.Null(host.Plugin.GetDocByName("Project1", false));
+            }
+        }
+
+        [Fact]
         public void SaveAsOfASavedDocumentCopiesItsDataAndSaveMovesTheTempFile()
         {
             using (var host = new TestHost())
