@@ -380,9 +380,8 @@ namespace Mirilix.WelvoDor
 
                 if (File.Exists(fileName))
                 {
-                    var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
-                    allPars = (BBParameters)mySerializer.Deserialize(fs);
-                    fs.Close();
+                    using (var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+                        allPars = (BBParameters)mySerializer.Deserialize(fs);
                 }
 
                 //find existing (or create) BB Param, based on the key passed in
@@ -416,13 +415,13 @@ namespace Mirilix.WelvoDor
                     par.Data = dataList;
                 }
 
-                TextWriter tw = new StreamWriter(fileName);
-                mySerializer.Serialize(tw, allPars);
-                tw.Close();
+                using (TextWriter tw = new StreamWriter(fileName))
+                    mySerializer.Serialize(tw, allPars);
             }
             catch (Exception ex)
             {
                 PushbuttonPub.log.Err(CLASS_NAME + "SetNativeData2XML()", "Failure On Key: " + pKey, ex);
+                return false;
             }
             return true;
         }
@@ -463,9 +462,8 @@ namespace Mirilix.WelvoDor
 
                 if (File.Exists(fileName))
                 {
-                    var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
-                    allPars = (BBParameters)mySerializer.Deserialize(fs);
-                    fs.Close();
+                    using (var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+                        allPars = (BBParameters)mySerializer.Deserialize(fs);
                 }
 
                 BBParameter par = allPars.GetParameter(pKey);
@@ -1168,6 +1166,7 @@ namespace Mirilix.WelvoDor
             {
                 m_bPrinting = false;
                 PushbuttonPub.log.Err(null, "SubmitPrint failed: " + ex.Message);
+                nRet = (AddToPubDocResultEnu)VersantRipResult.RIP_EXCEPTION;
             }
 
             if (bReduce3DContent)
@@ -1191,6 +1190,8 @@ namespace Mirilix.WelvoDor
             m_bPrinting = false;
 
             System.Windows.Forms.Application.DoEvents();
+            if (nRet != AddToPubDocResultEnu.Success)
+                return nRet;
 
             int nAddResult;
             string sTag;

@@ -48,6 +48,18 @@ namespace WelvoDor.Tests
         }
 
         [Fact]
+        public void DataThatCantBeSavedIsReportedAsNotSaved()
+        {
+            using (var host = new TestHost())
+            {
+                RevitNativeDoc rnd = host.Open();
+                Directory.Delete(host.Folder, true);
+                Assert.False(rnd.SetNativeData("SelectedViewNames", Selection));
+                Directory.CreateDirectory(host.Folder);
+            }
+        }
+
+        [Fact]
         public void SaveAsOfASavedDocumentCopiesItsDataAndSaveMovesTheTempFile()
         {
             using (var host = new TestHost())
