@@ -216,7 +216,7 @@ namespace Mirilix.WelvoDor
                     destname += filenameNoExt + " - ";
                 }
 
-                destname += "page " + fileIndex + suffix + fileExtension;
+                destname += "page " + (fileIndex + 1) + suffix + fileExtension;
 
                 ListViewItem item = listFileList.Items.Add(destname);
 
@@ -325,8 +325,9 @@ namespace Mirilix.WelvoDor
                 if (m_Index < m_FileNames.Count)
                     processResult = Process();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                PushbuttonPub.log.Err(null, null, ex);
             }
 
             if (m_Index >= m_FileNames.Count)

@@ -87,7 +87,7 @@ namespace WelvoDor.Tests
                 Assert.Equal("/pdf\\Issue\\A101 - Floor Plans rev B.pdf", TestHost.Texts(list)[1]);
 
                 TestHost.Field<RadioButton>(dialog, "radioButtonPageNumber").PerformClick();
-                Assert.Equal("/pdf\\Issue\\page 1 rev B.pdf", TestHost.Texts(list)[1]);
+                Assert.Equal("/pdf\\Issue\\page 2 rev B.pdf", TestHost.Texts(list)[1]);
                 dialog.Close();
 
                 var settings = host.Plugin.GlobalConversionSettings;
