@@ -217,8 +217,7 @@ namespace Mirilix.WelvoDor.U3D
         public bool GenerateU3DFileStub(string fileName, System.Windows.Forms.Form pCallback)
         {
             m_oCallback = (IProgressCallback)pCallback;
-            pCallback.Invoke(GenerateU3DEvent, fileName);
-            return true;
+            return (bool)pCallback.Invoke(GenerateU3DEvent, fileName);
         }
 
         public bool GenerateU3DFile(string fileName)
@@ -295,6 +294,7 @@ namespace Mirilix.WelvoDor.U3D
                 {
                     (m_oCallback as FormProgress).Result = 1;
                 }
+                return false;
             }
 
             return true;
