@@ -30,9 +30,10 @@ namespace RevitHost
 
             for (int i = 2; i < args.Length; i++)
             {
+                string action = args[i];
                 try
                 {
-                    switch (args[i])
+                    switch (action)
                     {
                         case "pdf":
                             Console.WriteLine("pdf: " + plugin.ConvertToPDF(IntPtr.Zero));
@@ -63,13 +64,13 @@ namespace RevitHost
                             Console.WriteLine("close: " + doc.Close(true));
                             break;
                         default:
-                            Console.WriteLine(args[i] + ": unknown action");
+                            Console.WriteLine(action + ": unknown action");
                             break;
                     }
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(args[i] + ": " + ex.GetType().Name + ": " + ex.Message);
+                    Console.WriteLine(action + ": " + ex.GetType().Name + ": " + ex.Message);
                 }
             }
             return 0;
